@@ -37,9 +37,9 @@ namespace MazeBall.Tests
         /// </summary>
         string play(string line)
         {
-            int start = output.ToString().Length;
+            int printed = output.ToString().Length;
             phone.Act(line);
-            return output.ToString().Substring(start);
+            return output.ToString().Substring(printed);
         }
 
         string[] screen()
@@ -76,8 +76,8 @@ namespace MazeBall.Tests
         bool walkTo(int column, int row)
         {
             string[] cells = maze();
-            var ball = this.ball();
-            var from = (column: (int)(ball[0] / 25), row: (int)(ball[1] / 25));
+            var position = ball();
+            var from = (column: (int)(position[0] / 25), row: (int)(position[1] / 25));
             var previous = new Dictionary<(int column, int row), (int column, int row)> { [from] = from };
             var queue = new Queue<(int column, int row)>(new[] { from });
             while (queue.Count > 0 && !previous.ContainsKey((column, row)))
@@ -220,7 +220,7 @@ namespace MazeBall.Tests
             {
                 start();
             }
-            Assert.Contains("sound", play("-1 0 150"));
+            Assert.Single(play("-1 0 150").Split('\n'), line => line.StartsWith("sound "));
             Assert.Equal(new[] { 0.0, edge * 25 + 5.0 }, ball());
         }
 

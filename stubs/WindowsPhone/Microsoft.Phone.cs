@@ -85,6 +85,10 @@ namespace Microsoft.Phone.Shell
 
         public event EventHandler<LaunchingEventArgs> Launching;
 
+        /// <summary>
+        /// The stand-in phone never sends the app to the background: Activated and Deactivated are
+        /// bound from the XAML and never raised.
+        /// </summary>
         public event EventHandler<ActivatedEventArgs> Activated;
 
         public event EventHandler<DeactivatedEventArgs> Deactivated;
