@@ -116,11 +116,14 @@ namespace MazeBall.Tests
             return true;
         }
 
-        void walkToGoal()
+        /// <summary>
+        /// Returns the goal cell as y * 16 + x.
+        /// </summary>
+        int walkToGoal()
         {
-            string[] cells = maze();
-            int goal = string.Concat(cells).IndexOf('e');
+            int goal = string.Concat(maze()).IndexOf('e');
             Assert.True(walkTo(goal % 16, goal / 16));
+            return goal;
         }
 
         [Fact]
@@ -227,15 +230,14 @@ namespace MazeBall.Tests
         [Fact]
         public void ReachingTheGoalEndsTheRoundAndAsksToPlayAgain()
         {
-            string[] cells = maze();
-            int goal = string.Concat(cells).IndexOf('e');
-            walkToGoal();
-            Assert.Equal(new[] { goal % 16 * 25 + 5.0, goal / 16 * 25 + 5.0 }, ball());
+            int goal = walkToGoal();
+            var centred = new[] { goal % 16 * 25 + 5.0, goal / 16 * 25 + 5.0 };
+            Assert.Equal(centred, ball());
             Assert.Equal(0.25, named("maze").Opacity);
             Assert.Equal(new[] { "Play again?", "[Yes]", "[No]" }, screen().Skip(19));
             Assert.All(phone.Sensors, sensor => Assert.False(sensor.Started));
             play("125 0");
-            Assert.Equal(new[] { goal % 16 * 25 + 5.0, goal / 16 * 25 + 5.0 }, ball());
+            Assert.Equal(centred, ball());
         }
 
         [Fact]
