@@ -104,7 +104,10 @@ namespace MazeBall
             collisionEffect = new SoundEffect[3];
             for (int i = 0; i < 3; i++)
             {
-                collisionEffect[i] = SoundEffect.FromStream(TitleContainer.OpenStream("bounce"+i.ToString()+".wav"));
+                using (var stream = TitleContainer.OpenStream("bounce"+i.ToString()+".wav"))
+                {
+                    collisionEffect[i] = SoundEffect.FromStream(stream);
+                }
             }
 
             // XNA audio needs the framework dispatcher pumped before sounds can play from a
@@ -194,7 +197,6 @@ namespace MazeBall
                     time.Opacity = 0.5;
                     question.Visibility = System.Windows.Visibility.Visible;
                     accelerometer.Stop();
-                    initialized = false;
                 }
 
             }
@@ -468,7 +470,9 @@ namespace MazeBall
             question.Visibility = System.Windows.Visibility.Collapsed;
             reset();
             // Restarts readings after reset has placed the ball; the first reading then restarts
-            // the clock.
+            // the clock. The flag clears here, not at the round's end, so readings queued before
+            // the sensor stopped can't restart the ended round.
+            initialized = false;
             accelerometer.Start();
         }
 

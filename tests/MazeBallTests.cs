@@ -110,7 +110,11 @@ namespace MazeBall.Tests
             {
                 int x = 125 * (cell.column - at.column), y = -125 * (cell.row - at.row);
                 play(x + " " + y);
-                play(-x + " " + -y);
+                // The goal stops the ball itself.
+                if (cells[cell.row][cell.column] != 'e')
+                {
+                    play(-x + " " + -y);
+                }
                 at = cell;
             }
             return true;
@@ -123,6 +127,8 @@ namespace MazeBall.Tests
         {
             int goal = string.Concat(maze()).IndexOf('e');
             Assert.True(walkTo(goal % 16, goal / 16));
+            // The first reading ends the round and stops the sensor; the second was queued before.
+            play("0 0 2");
             return goal;
         }
 

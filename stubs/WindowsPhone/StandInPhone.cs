@@ -97,6 +97,8 @@ namespace WindowsPhone
                 && double.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y);
             if (reading)
             {
+                // All N readings reach the sensors before the app's Dispatcher runs, as a burst
+                // does on the phone.
                 run(() =>
                 {
                     for (int i = 0; i < count; i++)
@@ -105,7 +107,6 @@ namespace WindowsPhone
                         {
                             sensor.Deliver(x, y);
                         }
-                        runDispatcher();
                     }
                 });
             }
