@@ -172,10 +172,10 @@ namespace MazeBall
                     timePlay = DateTime.Now.Ticks / System.TimeSpan.TicksPerMillisecond;
                     time.Text = "Elapsed time: " + ((float)deltaTimePlay / 1000.0).ToString("0.00");
 
-                    velocityX += (double)e.X / velocityFactor;
+                    velocityX += e.X / velocityFactor;
                     // Screen Y grows downward while the sensor's Y points up the device, so Y is
                     // negated.
-                    velocityY += -(double)e.Y / velocityFactor;
+                    velocityY += -e.Y / velocityFactor;
                     positionX += velocityX;
                     positionY += velocityY;
 
@@ -321,8 +321,8 @@ namespace MazeBall
             y = value / width;
             // Centres the ball in its cell: (25 - 15) / 2 = 5 px inset, so cell (3, 2) gives 80,
             // 55.
-            positionX = (double)x * elementSize + (elementSize - ballSize)/2.0;
-            positionY = (double)y * elementSize + (elementSize - ballSize)/2.0;
+            positionX = x * elementSize + (elementSize - ballSize)/2.0;
+            positionY = y * elementSize + (elementSize - ballSize)/2.0;
 
         }
 
@@ -363,7 +363,7 @@ namespace MazeBall
                     velocityX = 0;
                     // Puts the ball's right edge on the wall's left side: xEnd 4 gives 100 - 15 =
                     // 85.
-                    positionX = (double)xEnd * elementSize - ballSize;
+                    positionX = xEnd * elementSize - ballSize;
                 }
             }
             
@@ -378,7 +378,7 @@ namespace MazeBall
                     }
                     horizontal = true;
                     velocityX = 0;
-                    positionX = (double)(xStart + 1) * elementSize;
+                    positionX = (xStart + 1) * elementSize;
                 }
             }
 
@@ -393,7 +393,7 @@ namespace MazeBall
                     }
                     vertical = true;
                     velocityY = 0;
-                    positionY = (double)yEnd * elementSize - ballSize;
+                    positionY = yEnd * elementSize - ballSize;
                 }
             }
 
@@ -408,7 +408,7 @@ namespace MazeBall
                     }
                     vertical = true;
                     velocityY = 0;
-                    positionY = (double)(yStart + 1) * elementSize;
+                    positionY = (yStart + 1) * elementSize;
                 }
             }
 
@@ -439,8 +439,8 @@ namespace MazeBall
                 finished = true;
                 velocityX = 0;
                 velocityY = 0;
-                positionX = (double)x * elementSize + (elementSize - ballSize) / 2.0;
-                positionY = (double)y * elementSize + (elementSize - ballSize) / 2.0;
+                positionX = x * elementSize + (elementSize - ballSize) / 2.0;
+                positionY = y * elementSize + (elementSize - ballSize) / 2.0;
             }
             return finished;
         }
